@@ -1,0 +1,82 @@
+// Stands in for the game's process, doing the host's part: BepInEx's chainloader adds the plugin
+// to a GameObject kept across scenes, and Unity runs the frames. It starts on an empty title
+// scene. Each line of standard input holds one or more KeyCode names, each pressed on a frame of
+// its own; "play" loads the game's scene; "wait N" runs N more seconds. After each line it runs
+// one second of frames. Every line the mod speaks (logged as "[speak-no-tolk] text") is printed as
+// it appears. It ends at the end of input, or when the game quits.
+using System;
+using System.IO;
+using System.Text;
+using UnfairFlipsAccess;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+internal static class Program
+{
+    private const string SpeakMark = "[speak-no-tolk] ";
+
+    private static string _log;
+    private static long _read;
+
+    private static void Main()
+    {
+        SceneManager.LoadScene("Title", null);
+        var manager = new GameObject("BepInEx_Manager");
+        UnityEngine.Object.DontDestroyOnLoad(manager);
+        manager.AddComponent<Plugin>();
+        _log = Path.Combine(Path.GetDirectoryName(typeof(Plugin).Assembly.Location), "UnfairFlipsAccess.log");
+        PrintSpoken();
+
+        string line;
+        while (!Engine.QuitRequested && (line = Console.ReadLine()) != null)
+        {
+            string[] words = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0) continue;
+            if (words[0] == "play") SceneManager.LoadScene(GameScene.Name, GameScene.Build);
+            else if (words[0] == "wait" && words.Length == 2) RunSeconds(int.Parse(words[1]));
+            else
+            {
+                foreach (string w in words)
+                {
+                    KeyCode key;
+                    if (Enum.TryParse(w, out key) && Enum.IsDefined(typeof(KeyCode), key)) Frame(key);
+                    else Console.Error.WriteLine("unknown key: " + w);
+                }
+            }
+            RunSeconds(1);
+        }
+        UnityEngine.Object.Destroy(manager);
+    }
+
+    private static void RunSeconds(int seconds)
+    {
+        for (int i = 0; i < seconds * Engine.FramesPerSecond; i++) Frame();
+    }
+
+    private static void Frame(params KeyCode[] keys)
+    {
+        if (Engine.QuitRequested) return;
+        Engine.RunFrame(keys);
+        PrintSpoken();
+    }
+
+    // Prints the text of each speech line added to the mod's log since the last call.
+    private static void PrintSpoken()
+    {
+        using (var f = new FileStream(_log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+        {
+            if (f.Length <= _read) return;
+            f.Seek(_read, SeekOrigin.Begin);
+            var bytes = new byte[f.Length - _read];
+            int n = f.Read(bytes, 0, bytes.Length);
+            int end = Array.LastIndexOf(bytes, (byte)'\n', n - 1);
+            if (end < 0) return;
+            _read += end + 1;
+            foreach (string l in Encoding.UTF8.GetString(bytes, 0, end).Split('\n'))
+            {
+                int at = l.IndexOf(SpeakMark, StringComparison.Ordinal);
+                if (at >= 0) Console.WriteLine(l.Substring(at + SpeakMark.Length).TrimEnd('\r'));
+            }
+        }
+    }
+}
