@@ -38,8 +38,7 @@ internal static class Program
             {
                 foreach (string w in words)
                 {
-                    KeyCode key;
-                    if (Enum.TryParse(w, out key) && Enum.IsDefined(typeof(KeyCode), key)) Frame(key);
+                    if (Array.IndexOf(Enum.GetNames(typeof(KeyCode)), w) >= 0) Frame((KeyCode)Enum.Parse(typeof(KeyCode), w));
                     else Console.Error.WriteLine("unknown key: " + w);
                 }
             }
