@@ -17,7 +17,6 @@ public static class GameScene
         coin.messageManager = new GameObject("Messages").AddComponent<MessageManager>();
 
         coin.metaManager.coinFlip = coin;
-        coin.metaManager.playerMoney = coin.playerMoney;
         coin.metaManager.shopButtons = new[]
         {
             Shop(coin, UpgradeType.HeadsChance, "Heads chance", 300, 800, 2000, 5000, 12000),
@@ -43,8 +42,6 @@ public static class GameScene
         b.purchaseText = text;
         b.costs = costs;
         b.coinFlip = coin;
-        b.playerMoney = coin.playerMoney;
-        b.metaManager = coin.metaManager;
         return b;
     }
 }

@@ -10,7 +10,6 @@ public class MetaManager : MonoBehaviour
 {
     public ShopButton[] shopButtons;
     public CoinFlip coinFlip;
-    public PlayerMoney playerMoney;
 
     public static string SavePath { get { return Path.Combine(Application.persistentDataPath, "unfairflips.sav"); } }
 
@@ -20,7 +19,7 @@ public class MetaManager : MonoBehaviour
         foreach (ShopButton b in shopButtons) levels.Add(b.GetShopLevel().ToString());
         File.WriteAllLines(SavePath, new[]
         {
-            "money=" + playerMoney.moneyInCents,
+            "money=" + coinFlip.playerMoney.moneyInCents,
             "streak=" + coinFlip.GetHeadsStreak(),
             "flips=" + coinFlip.GetNumFlips(),
             "levels=" + string.Join(",", levels.ToArray()),
@@ -36,7 +35,7 @@ public class MetaManager : MonoBehaviour
         foreach (string line in File.ReadAllLines(SavePath))
         {
             string[] kv = line.Split('=');
-            if (kv[0] == "money") playerMoney.moneyInCents = long.Parse(kv[1]);
+            if (kv[0] == "money") coinFlip.playerMoney.moneyInCents = long.Parse(kv[1]);
             else if (kv[0] == "streak") streak = int.Parse(kv[1]);
             else if (kv[0] == "flips") flips = int.Parse(kv[1]);
             else if (kv[0] == "levels")
@@ -52,7 +51,7 @@ public class MetaManager : MonoBehaviour
 
     public void ResetGame()
     {
-        playerMoney.moneyInCents = 0;
+        coinFlip.playerMoney.moneyInCents = 0;
         coinFlip.SetCounters(0, 0);
         foreach (ShopButton b in shopButtons)
         {
@@ -80,8 +79,6 @@ public class ShopButton : MonoBehaviour
     public string purchaseText;
     public string allOutText = "<color=#FFD700>ALL OUT</color> of this one";
     public CoinFlip coinFlip;
-    public PlayerMoney playerMoney;
-    public MetaManager metaManager;
 
     private Button button;
 
@@ -95,11 +92,11 @@ public class ShopButton : MonoBehaviour
 
     public void Buy()
     {
-        if (upgradeLevel >= costs.Length || playerMoney.moneyInCents < costs[upgradeLevel]) return;
-        playerMoney.moneyInCents -= costs[upgradeLevel];
+        if (upgradeLevel >= costs.Length || coinFlip.playerMoney.moneyInCents < costs[upgradeLevel]) return;
+        coinFlip.playerMoney.moneyInCents -= costs[upgradeLevel];
         upgradeLevel++;
         Apply();
-        metaManager.SaveGame();
+        coinFlip.metaManager.SaveGame();
     }
 
     // Sets the coin's number from this upgrade's level.

@@ -15,8 +15,7 @@ internal static class Program
 {
     private const string SpeakMark = "[speak-no-tolk] ";
 
-    private static string _log;
-    private static long _read;
+    private static StreamReader _log;
 
     private static void Main()
     {
@@ -24,7 +23,8 @@ internal static class Program
         var manager = new GameObject("BepInEx_Manager");
         UnityEngine.Object.DontDestroyOnLoad(manager);
         manager.AddComponent<Plugin>();
-        _log = Path.Combine(Path.GetDirectoryName(typeof(Plugin).Assembly.Location), "UnfairFlipsAccess.log");
+        string path = Path.Combine(Path.GetDirectoryName(typeof(Plugin).Assembly.Location), "UnfairFlipsAccess.log");
+        _log = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite), Encoding.UTF8);
         PrintSpoken();
 
         string line;
@@ -59,23 +59,15 @@ internal static class Program
         PrintSpoken();
     }
 
-    // Prints the text of each speech line added to the mod's log since the last call.
+    // Prints the text of each speech line added to the mod's log since the last call. The mod
+    // writes whole lines between frames, so the reader never stops inside one.
     private static void PrintSpoken()
     {
-        using (var f = new FileStream(_log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+        string l;
+        while ((l = _log.ReadLine()) != null)
         {
-            if (f.Length <= _read) return;
-            f.Seek(_read, SeekOrigin.Begin);
-            var bytes = new byte[f.Length - _read];
-            int n = f.Read(bytes, 0, bytes.Length);
-            int end = Array.LastIndexOf(bytes, (byte)'\n', n - 1);
-            if (end < 0) return;
-            _read += end + 1;
-            foreach (string l in Encoding.UTF8.GetString(bytes, 0, end).Split('\n'))
-            {
-                int at = l.IndexOf(SpeakMark, StringComparison.Ordinal);
-                if (at >= 0) Console.WriteLine(l.Substring(at + SpeakMark.Length).TrimEnd('\r'));
-            }
+            int at = l.IndexOf(SpeakMark, StringComparison.Ordinal);
+            if (at >= 0) Console.WriteLine(l.Substring(at + SpeakMark.Length));
         }
     }
 }

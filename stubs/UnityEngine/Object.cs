@@ -13,12 +13,8 @@ namespace UnityEngine
 
         public static T FindObjectOfType<T>() where T : Object
         {
-            foreach (Component c in Engine.LiveComponents())
-            {
-                T t = c as T;
-                if (t != null) return t;
-            }
-            return null;
+            T[] all = FindObjectsOfType<T>();
+            return all.Length > 0 ? all[0] : null;
         }
 
         public static T[] FindObjectsOfType<T>() where T : Object
