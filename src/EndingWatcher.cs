@@ -93,7 +93,9 @@ namespace UnfairFlipsAccess
                     // Say throws.
                     _endingSeen = true;
                     LastEndingFate = fate;
-                    Speech.Say(fate + " That is the ending. Ten heads in a row, and the save has been reset.", interrupt: false);
+                    // Only the ten-flip ending comes from ten heads in a row.
+                    Speech.Say(fate + " That is the ending. "
+                        + (__0 == "ENDING_10FLIP" ? "Ten heads in a row, and the" : "The") + " save has been reset.", interrupt: false);
                 }
                 // Other cheevos are left to MessageWatcher, which reads the
                 // on-screen banner.

@@ -297,7 +297,7 @@ namespace UnfairFlipsAccess
             Say(LastSpoken, true, false);
         }
 
-        /// Speech history: dir = -1 walks older, +1 walks newer, clamped at
+        /// Speech history: dir = +1 walks older, -1 walks newer, clamped at
         /// the ends. Does not add to history itself.
         public static void HistoryWalk(int dir)
         {

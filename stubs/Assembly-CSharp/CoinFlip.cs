@@ -29,9 +29,6 @@ public class CoinFlip : MonoBehaviour
     private bool landsHeads;
     private float landsAt;
 
-    private static readonly string[] Endings =
-        { "ENDING_ROLL", "ENDING_EGGBUG", "ENDING_UP", "ENDING_BOOM", "ENDING_10FLIP" };
-
     public int GetHeadsStreak() { return headsComboNum; }
     public int GetNumFlips() { return numFlips; }
 
@@ -76,7 +73,7 @@ public class CoinFlip : MonoBehaviour
 
         if (headsComboNum >= 10)
         {
-            UnlockCheevo(Endings[(int)(Random.value * Endings.Length)]);
+            UnlockCheevo("ENDING_10FLIP");
             panelManager.SetPanelArrangement(4);
             metaManager.WipeGame();
             return;
