@@ -28,8 +28,8 @@ namespace UnfairFlipsAccess
         {
             try
             {
-                // Same id as Plugin.Guid; UnpatchSelf removes only patches made under this id.
-                _harmony = new Harmony("com.example.unfairflipsaccess");
+                // UnpatchSelf removes only patches made under this id.
+                _harmony = new Harmony(Plugin.Guid);
 
                 MethodInfo unlock = AccessTools.Method(typeof(CoinFlip), "UnlockCheevo", new Type[] { typeof(string) });
                 if (unlock == null)
