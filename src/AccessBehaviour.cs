@@ -97,8 +97,8 @@ namespace UnfairFlipsAccess
             {
                 // Alpha1..Alpha9 and Keypad1..Keypad9 are contiguous in KeyCode, so Alpha0 + n and
                 // Keypad0 + n give the digit n on either row.
-                if (Input.GetKeyDown((KeyCode)((int)KeyCode.Alpha0 + n)) ||
-                    Input.GetKeyDown((KeyCode)((int)KeyCode.Keypad0 + n)))
+                if (Input.GetKeyDown(KeyCode.Alpha0 + n) ||
+                    Input.GetKeyDown(KeyCode.Keypad0 + n))
                 {
                     // Digits QuickFacts does not handle (8 and 9) fall through so later keys in
                     // the same frame can still act.
