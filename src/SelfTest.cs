@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Text;
 
 namespace UnfairFlipsAccess
@@ -195,8 +196,7 @@ namespace UnfairFlipsAccess
     internal static class Speech
     {
         private const string TOLK = "Tolk.dll";
-        private const System.Runtime.InteropServices.CallingConvention CC =
-            System.Runtime.InteropServices.CallingConvention.Cdecl;
+        private const CallingConvention CC = CallingConvention.Cdecl;
         /// <summary>
         /// Set only after every Tolk call in Init has succeeded. A partial load leaves it false,
         /// and all speech then goes to the log.
@@ -210,27 +210,24 @@ namespace UnfairFlipsAccess
         /// <summary>
         /// Index 0 is the newest entry. Entries past HistoryMax are dropped from the old end.
         /// </summary>
-        private static readonly System.Collections.Generic.List<string> _history =
-            new System.Collections.Generic.List<string>();
+        private static readonly List<string> _history = new List<string>();
         // Index into _history for history walking: -1 = not walking.
         private static int _histCursor = -1;
         public static string LastSpoken { get; private set; } = "";
 
-        [System.Runtime.InteropServices.DllImport(TOLK, CallingConvention = CC)]
+        [DllImport(TOLK, CallingConvention = CC)]
         private static extern void Tolk_Load();
-        [System.Runtime.InteropServices.DllImport(TOLK, CallingConvention = CC)]
+        [DllImport(TOLK, CallingConvention = CC)]
         private static extern void Tolk_Unload();
-        [System.Runtime.InteropServices.DllImport(TOLK, CallingConvention = CC)]
-        private static extern System.IntPtr Tolk_DetectScreenReader();
-        [System.Runtime.InteropServices.DllImport(TOLK, CallingConvention = CC)]
+        [DllImport(TOLK, CallingConvention = CC)]
+        private static extern IntPtr Tolk_DetectScreenReader();
+        [DllImport(TOLK, CallingConvention = CC)]
         private static extern bool Tolk_HasSpeech();
-        [System.Runtime.InteropServices.DllImport(TOLK, CallingConvention = CC)]
+        [DllImport(TOLK, CallingConvention = CC)]
         private static extern void Tolk_TrySAPI(bool trySAPI);
-        [System.Runtime.InteropServices.DllImport(TOLK, CharSet = System.Runtime.InteropServices.CharSet.Unicode,
-            CallingConvention = CC)]
+        [DllImport(TOLK, CharSet = CharSet.Unicode, CallingConvention = CC)]
         private static extern bool Tolk_Speak(
-            [System.Runtime.InteropServices.MarshalAs(
-                System.Runtime.InteropServices.UnmanagedType.LPWStr)] string str,
+            [MarshalAs(UnmanagedType.LPWStr)] string str,
             bool interrupt);
 
         public static void Init()
@@ -241,15 +238,14 @@ namespace UnfairFlipsAccess
                 Tolk_TrySAPI(true);
                 // A zero pointer means no screen reader was detected. With TrySAPI on, speech can
                 // still go through SAPI.
-                System.IntPtr namePtr = Tolk_DetectScreenReader();
-                string name = namePtr == System.IntPtr.Zero ? null
-                    : System.Runtime.InteropServices.Marshal.PtrToStringUni(namePtr);
+                IntPtr namePtr = Tolk_DetectScreenReader();
+                string name = namePtr == IntPtr.Zero ? null : Marshal.PtrToStringUni(namePtr);
                 bool hasSpeech = Tolk_HasSpeech();
                 _loaded = true;
                 ModLog.Info("Tolk loaded. reader=" + (name ?? "none (SAPI fallback)")
                             + " hasSpeech=" + hasSpeech);
             }
-            catch (System.Exception ex)
+            catch (Exception ex)
             {
                 _loaded = false;
                 ModLog.Error("Tolk load failed -- speech will be log-only", ex);
@@ -285,14 +281,13 @@ namespace UnfairFlipsAccess
                 bool ok = Tolk_Speak(text, interrupt);
                 ModLog.Info("[speak ok=" + ok + "] " + text);
             }
-            catch (System.Exception ex) { ModLog.Error("Tolk_Speak threw", ex); }
+            catch (Exception ex) { ModLog.Error("Tolk_Speak threw", ex); }
         }
 
         public static void Repeat()
         {
-            // The placeholder is not buffered and does not become LastSpoken, because Say stores
-            // LastSpoken before it checks the buffer flag. Wait: it does set LastSpoken, so a
-            // second Repeat repeats "Nothing said yet.".
+            // The placeholder is not buffered, but Say still stores it as LastSpoken, so a second
+            // Repeat repeats "Nothing said yet.".
             if (LastSpoken.Length == 0) { Say("Nothing said yet.", true, false); return; }
             Say(LastSpoken, true, false);
         }
@@ -305,8 +300,7 @@ namespace UnfairFlipsAccess
             // The first step after a reset always lands on the newest entry, whatever dir is. For
             // example, with 5 entries, pressing older three times gives cursor 0, 1, 2.
             if (_histCursor < 0) _histCursor = 0;
-            else _histCursor = System.Math.Max(0,
-                System.Math.Min(_history.Count - 1, _histCursor + dir));
+            else _histCursor = Math.Max(0, Math.Min(_history.Count - 1, _histCursor + dir));
             // With one entry the cursor is both 0 and Count-1, and only "Newest." is said.
             Say((_histCursor == 0 ? "Newest. "
                  : (_histCursor == _history.Count - 1 ? "Oldest. " : "")) + _history[_histCursor],
