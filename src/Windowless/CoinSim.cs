@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
@@ -131,7 +132,7 @@ namespace UnfairFlipsAccess.Windowless
             ModLog.Info("flip stage1 (mod): flips " + _preFlips + "->" + postFlips
                 + ", streak " + _preStreak + "->" + _postStreak + ", heads=" + _syncHeads);
             _pending = true;
-            _armedAt = UnityEngine.Time.realtimeSinceStartup;
+            _armedAt = Time.realtimeSinceStartup;
             // Keep the change detector aligned so this flip is not also
             // announced as an external flip by the always-run poll.
             _seenFlips = postFlips; _seenStreak = _postStreak; _seenMoney = _preMoney;
@@ -150,7 +151,7 @@ namespace UnfairFlipsAccess.Windowless
             ModLog.Info("flip stage1 (external): flips " + _seenFlips + "->" + postFlips
                 + ", streak " + _seenStreak + "->" + postStreak + ", heads=" + _syncHeads);
             _pending = true;
-            _armedAt = UnityEngine.Time.realtimeSinceStartup;
+            _armedAt = Time.realtimeSinceStartup;
         }
 
         private static string Stage1Line(bool heads, int preStreak, int postStreak)
@@ -175,13 +176,13 @@ namespace UnfairFlipsAccess.Windowless
             {
                 // All three are read before any branch, so the first ready frame can prime the
                 // cache without announcing anything.
-                int fl = GameBinding.NumFlips(), sk = GameBinding.Streak();
+                int flips = GameBinding.NumFlips(), streak = GameBinding.Streak();
                 long money = GameBinding.MoneyInCents();
                 // The first frame after Reset or binding only records a baseline. Otherwise the
                 // existing flip count would look like a new external flip.
                 if (!_cacheValid)
                 {
-                    _seenFlips = fl; _seenStreak = sk; _seenMoney = money; _cacheValid = true;
+                    _seenFlips = flips; _seenStreak = streak; _seenMoney = money; _cacheValid = true;
                     return;
                 }
                 if (_pending)
@@ -191,7 +192,7 @@ namespace UnfairFlipsAccess.Windowless
                         // An aborted flip may never clear isFlipping. Give up
                         // after a generous timeout rather than swallowing every
                         // later flip until the game is reopened.
-                        if (UnityEngine.Time.realtimeSinceStartup - _armedAt > SettleTimeoutSeconds)
+                        if (Time.realtimeSinceStartup - _armedAt > SettleTimeoutSeconds)
                         {
                             _pending = false;
                             ModLog.Warn("flip settle timed out after " + SettleTimeoutSeconds + "s");
@@ -201,7 +202,7 @@ namespace UnfairFlipsAccess.Windowless
                     }
                     _pending = false;
                     Settle();
-                    // The cache is re-read after Settle rather than taken from fl and sk, because
+                    // The cache is re-read after Settle rather than taken from flips and streak, because
                     // those were read before the coin landed.
                     _seenFlips = GameBinding.NumFlips(); _seenStreak = GameBinding.Streak();
                     _seenMoney = GameBinding.MoneyInCents();
@@ -209,8 +210,8 @@ namespace UnfairFlipsAccess.Windowless
                 }
                 // _seenMoney is deliberately not updated here, because OnExternalFlip already used
                 // it as the pre-flip balance.
-                if (fl > _seenFlips) { OnExternalFlip(fl, sk); _seenFlips = fl; _seenStreak = sk; return; }
-                _seenFlips = fl; _seenStreak = sk; _seenMoney = money;
+                if (flips > _seenFlips) { OnExternalFlip(flips, streak); _seenFlips = flips; _seenStreak = streak; return; }
+                _seenFlips = flips; _seenStreak = streak; _seenMoney = money;
             }
             catch (Exception ex) { _pending = false; ModLog.Error("CoinSim.Poll", ex); }
         }
@@ -280,8 +281,7 @@ namespace UnfairFlipsAccess.Windowless
     {
         public bool Ready;
         public long Money;
-        public readonly System.Collections.Generic.List<ShopEntry> Entries =
-            new System.Collections.Generic.List<ShopEntry>();
+        public readonly List<ShopEntry> Entries = new List<ShopEntry>();
         public string Problem;
     }
 
