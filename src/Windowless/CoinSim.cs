@@ -385,7 +385,6 @@ namespace UnfairFlipsAccess.Windowless
                 return;
             }
             int before = e.Level;
-            long preMoney = money;
             try
             {
                 Button b = ResolveButton(e.Button);
@@ -397,14 +396,13 @@ namespace UnfairFlipsAccess.Windowless
             catch (Exception ex) { ModLog.Error("ShopSim.Buy", ex); Speech.Say(e.Name + " could not be bought.", true, true); return; }
 
             int after = before;
-            long postMoney = preMoney;
             // Success is judged only by the level rising. If the level cannot be read, after stays
             // equal to before and the result is reported as not bought.
             try { after = e.Button.GetShopLevel(); } catch {}
-            postMoney = GameBinding.MoneyInCents();
+            long postMoney = GameBinding.MoneyInCents();
             if (after > before)
             {
-                long spent = preMoney - postMoney;
+                long spent = money - postMoney;
                 string lvl = e.MaxLevel > 0 ? " Level " + after + " of " + e.MaxLevel + "." : " Level " + after + ".";
                 Speech.Say("Bought " + e.Name + "." + lvl
                     + (spent > 0 ? " Spent " + Fmt.Money(spent) + "." : "")
@@ -412,7 +410,7 @@ namespace UnfairFlipsAccess.Windowless
             }
             else
             {
-                ModLog.Warn("buy did not raise level for " + e.Name + " (level " + before + ", money " + preMoney + "->" + postMoney + ")");
+                ModLog.Warn("buy did not raise level for " + e.Name + " (level " + before + ", money " + money + "->" + postMoney + ")");
                 Speech.Say(e.Name + " was not bought. Balance " + Fmt.Money(postMoney) + ".", true, true);
             }
         }
