@@ -111,7 +111,12 @@ namespace UnfairFlipsAccess.Windowless
                 },
                 Unavailable = delegate { return s.MetaReady ? null : "the save manager is not loaded"; },
                 Commit = delegate
-                { long m=GameBinding.MoneyInCents(); GameBinding.SaveGame(); ModLog.Info("SaveGame() called at money="+m); Speech.Say("Save requested.", true); },
+                {
+                    long money = GameBinding.MoneyInCents();
+                    GameBinding.SaveGame();
+                    ModLog.Info("SaveGame() called at money=" + money);
+                    Speech.Say("Save requested.", true);
+                },
             });
 
             // ----- Key list -----

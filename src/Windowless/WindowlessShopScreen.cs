@@ -85,8 +85,7 @@ namespace UnfairFlipsAccess.Windowless
 
         // One tag per shop position, cached, so a rebuild of the list hands out the same tags and
         // the cursor stays on the position it was on.
-        private static readonly System.Collections.Generic.Dictionary<int, object> _shopTags =
-            new System.Collections.Generic.Dictionary<int, object>();
+        private static readonly Dictionary<int, object> _shopTags = new Dictionary<int, object>();
 
         private static object ShopTag(int i)
         {
