@@ -62,8 +62,7 @@ namespace UnfairFlipsAccess
         // 4. What the next heads pays, computed from the coin's worth and combo.
         private static string NextPayout()
         {
-            long cents = GameBinding.NextHeadsPayout();
-            return "The next heads pays " + Fmt.Money(cents) + ".";
+            return "The next heads pays " + Fmt.Money(GameBinding.NextHeadsPayout()) + ".";
         }
 
         // 5. Total flips.
@@ -77,8 +76,7 @@ namespace UnfairFlipsAccess
         {
             if (!GameBinding.FlippedThisSession()) return "Nothing has been flipped yet this session.";
             if (GameBinding.IsFlipping()) return "The coin is still in the air.";
-            bool heads = GameBinding.PrevWasHeads();
-            return heads ? "The last flip was heads." : "The last flip was tails.";
+            return GameBinding.PrevWasHeads() ? "The last flip was heads." : "The last flip was tails.";
         }
 
         // 7. A one line shop summary.
