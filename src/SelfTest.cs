@@ -111,7 +111,7 @@ namespace UnfairFlipsAccess
 
             foreach (var kv in byType)
             {
-                System.Type t = null;
+                Type t = null;
                 // Passing false makes a missing type return null instead of throwing. The empty
                 // catch also covers load errors in the assembly's other types.
                 try { t = asm.GetType(kv.Key, false); }
