@@ -202,8 +202,8 @@ namespace UnfairFlipsAccess.Windowless
                     }
                     _pending = false;
                     Settle();
-                    // The cache is re-read after Settle rather than taken from flips and streak, because
-                    // those were read before the coin landed.
+                    // The cache is re-read after Settle rather than taken from flips and streak,
+                    // because those were read before the coin landed.
                     _seenFlips = GameBinding.NumFlips(); _seenStreak = GameBinding.Streak();
                     _seenMoney = GameBinding.MoneyInCents();
                     return;
